@@ -249,7 +249,7 @@ namespace WelveLio
 		/// <summary>
 		/// Spaces are removed first; an odd count of remaining characters throws on the last pair.
 		/// </summary>
-		private byte[] hexToBytes (string msg)
+		public static byte[] hexToBytes (string msg)
 		{
 			msg = msg.Replace (" ", "");
 			byte[] comBuffer = new byte[msg.Length / 2];
@@ -258,7 +258,7 @@ namespace WelveLio
 			return comBuffer;
 		}
 
-		private string byteToHex (byte[] byteData)
+		public static string byteToHex (byte[] byteData)
 		{
 			StringBuilder sb = new StringBuilder (byteData.Length * 3);
 			foreach (byte b in byteData)

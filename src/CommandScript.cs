@@ -73,13 +73,14 @@ namespace WelveLio
         {
             bool success = true;
             bool catchErrors = false;
+            bool logging = Profile.logging;
             for(int i = 0; i < commands.Length && success && !catchErrors; i++)
             {
                 Profile.logging = commands[i].logging;
                 success = commands[i].process();
                 if(Profile.currentScript != null)
                     catchErrors = Profile.currentScript.Broke;
-                Profile.logging = true;
+                Profile.logging = logging;
             }
             if(verbose)
             {

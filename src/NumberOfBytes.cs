@@ -6,7 +6,8 @@ namespace WelveLio{
 	/// characters per byte.
 	/// </summary>
 	public class NumberOfBytes: CollectionBehavior {
-		int numBytes;
+		protected int numBytes;
+		protected int charsPerByte = 2;
 		string var;
 		string bytesCollectedVar;
 		Thread waitForBytes;
@@ -23,7 +24,7 @@ namespace WelveLio{
 			waitForBytes = new Thread(
 				delegate(){
 					// This polls every sleepTime instead of being signalled by process.
-					while(collectedData.Length < (numBytes*2)){
+					while(collectedData.Length < (numBytes*charsPerByte)){
 						Thread.Sleep(sleepTime);
 					}
 					complete = true;
@@ -57,13 +58,13 @@ namespace WelveLio{
 		/// hex characters are kept.
 		/// </summary>
 		public override void afterCompletion(){
-			if (collectedData.Length > numBytes * 2) {
-				collectedData = collectedData.Substring (0, numBytes * 2);
+			if (collectedData.Length > numBytes * charsPerByte) {
+				collectedData = collectedData.Substring (0, numBytes * charsPerByte);
 			}
 
 			if (bytesCollectedVar != "") {
 				// This reports bytes kept after trimming, not bytes received.
-				this.set (bytesCollectedVar, collectedData.Length/2);
+				this.set (bytesCollectedVar, collectedData.Length/charsPerByte);
 			}
 
 

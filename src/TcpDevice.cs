@@ -120,6 +120,16 @@ namespace WelveLio
 			WaitForData ();
 		}
 
+		/// <summary>
+		/// Drops whatever input is waiting.
+		/// </summary>
+		public override void flush ()
+		{
+			while (networkStream != null && networkStream.DataAvailable) {
+				networkStream.Read (readBuffer, 0, readBuffer.Length);
+			}
+		}
+
 		public override void closeConnection () {
 			tcpClient.Close ();
 		}
