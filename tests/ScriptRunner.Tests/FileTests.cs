@@ -1,0 +1,92 @@
+using System.IO;
+using WelveLio;
+using Xunit;
+
+namespace ScriptRunner.Tests
+{
+    public class FileTests
+    {
+        [Fact]
+        public void SavevarsThenLoadvarsKeepsValuesAndTypes()
+        {
+            Harness.RunOnce("<script name='main'><set var='count' value='7' type='int'/><set debug='false'/><savevars file='vars.xml'/></script>");
+            string saved = Harness.Read("vars.xml");
+            Assert.DoesNotContain("_debug", saved);
+
+            Harness.Lay("<script name='main'><loadvars file='vars.xml'/><write file='o.txt' string='[count]'/></script>");
+            Harness.Put("vars.xml", saved);
+            Harness.RunOnce(null);
+
+            Assert.Equal("7", Harness.Read("o.txt"));
+            Assert.Equal("int", Profile.variables["count"].get("type"));
+        }
+
+        [Fact]
+        public void LoadvarsFromATextLineAndFromAString()
+        {
+            Harness.Lay("<script name='main'><loadvars type='text' file='in.txt' line='2' delimiter=';' vars='a, , c'/>"
+                + "<loadvars string='XXYYZ' chars='2' vars='d,e,f'/>"
+                + "<loadvars string='1  2 3' delimiter=' ' multi='true' vars='g,h,i'/>"
+                + "<write file='o.txt' string='[a][c]|[d][e][f]|[g][h][i]'/>"
+                + "<loadvars type='text' file='in.txt' line='5' vars='x'/></script>");
+            Harness.Put("in.txt", "skip;me;now\nA;B;C\n");
+            Harness.RunOnce(null);
+
+            Assert.Equal("AC|XXYY[f]|123", Harness.Read("o.txt"));
+            Assert.Contains("Looking for line 5 but only found 2", Harness.Read("log.txt"));
+        }
+
+        [Fact]
+        public void WriteAppendsAndRenameMoves()
+        {
+            Harness.RunOnce("<script name='main'><set var='n' value='a'/><write file='[n].txt' string='1'/><write file='[n].txt' string='2{10}'/>"
+                + "<rename file='[n].txt' to='b.txt'/></script>");
+
+            Assert.False(File.Exists(Path.Combine(Harness.ProfileDir, "a.txt")));
+            Assert.Equal("12\n", Harness.Read("b.txt"));
+        }
+
+        [Fact]
+        public void RenameFailsOnAMissingFileOrAKeptTarget()
+        {
+            Harness.Lay("<script name='main'><rename file='a.txt' to='b.txt' replace='false'/></script>"
+                + "<script name='second'><rename file='none.txt' to='c.txt'/></script>");
+            Harness.Put("a.txt", "new");
+            Harness.Put("b.txt", "old");
+            Harness.RunOnce(null);
+
+            Assert.Equal("old", Harness.Read("b.txt"));
+            Assert.False(Profile.commandScriptHash["second"].run());
+        }
+
+        [Fact]
+        public void ImportLoadsScriptsFromAnotherFile()
+        {
+            Harness.Lay("<script name='startup'><import file='more.xml'/></script>");
+            Harness.Put("more.xml", "<scripts><script name='main'><write file='o.txt' string='imported'/></script></scripts>");
+            Harness.RunOnce(null);
+
+            Assert.Equal("imported", Harness.Read("o.txt"));
+        }
+
+        [Fact]
+        public void ParseConvertsTypedVariablesToHexAndBack()
+        {
+            Harness.RunOnce("<script name='main'><set vars='a, b, c' values='258, 255, -2' types='int16, byte, int32'/>"
+                + "<parse type='vars2hex' hexvar='h' vars='a, b, c' reverse='true'/>"
+                + "<set vars='x, y, z' types='int16, byte, int32'/>"
+                + "<parse type='hex2vars' hexvar='h' vars='x, y, z' reverse='true'/></script>");
+
+            Assert.Equal("0102FFFFFFFFFE|258|255|-2", Profile.prepare("[h]|[x]|[y]|[z]"));
+        }
+
+        [Fact]
+        public void ParseFailsOnHexTooShortForTheTypes()
+        {
+            Harness.RunOnce("<script name='main'><set var='h' value='01'/><set var='x' type='int32'/>"
+                + "<parse type='hex2vars' hexvar='h' vars='x'/><write file='o.txt' string='!'/></script>");
+
+            Assert.Equal("", Harness.Read("o.txt"));
+        }
+    }
+}
