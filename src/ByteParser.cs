@@ -96,8 +96,9 @@ namespace WelveLio
 					}
 
 					// BitConverter gives machine byte order; reversing it gives most significant
-					// byte first on a little-endian host, so int16 258 becomes "0102".
-					Array.Reverse(varBytes);
+					// byte first on a little-endian host, so int16 258 becomes "0102", or "0201"
+					// without reverse.
+					if (reverse) Array.Reverse(varBytes);
 					bytes += byteToHex(varBytes);
 				}
 				// Any failure leaves hexVar unchanged and returns false.
@@ -267,8 +268,8 @@ namespace WelveLio
 		}
 
         /// <summary>
-        /// Copies numBytes bytes starting at startIdx and reverses them, the inverse of the reverse
-        /// in varsToHex.
+        /// Copies numBytes bytes starting at startIdx and, with reverse, reverses them, the inverse
+        /// of the reverse in varsToHex.
         /// </summary>
         private byte[] prepareBytes(byte[] bytes, int startIdx, int numBytes)
         {
@@ -281,7 +282,7 @@ namespace WelveLio
                 prepBytesIdx++;
             }
 
-            Array.Reverse(prepBytes);
+            if (reverse) Array.Reverse(prepBytes);
             return prepBytes;
         }
 

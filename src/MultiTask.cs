@@ -35,9 +35,10 @@ namespace WelveLio{
 					command.Start();
 
 					if(timeoutMs > 0){
-						// When the timeout runs out, the watcher stops waiting, but the command
-						// thread keeps running.
-						command.Join(timeoutMs);
+						// When the timeout runs out first, the watcher ends the command thread.
+						if(!command.Join(timeoutMs)){
+							command.Abort();
+						}
 					}else{
 						command.Join();
 					}

@@ -110,7 +110,7 @@ namespace WelveLio
 		{
 			Profile.debug("starting collection file: " + file);
 			// A blank or whitespace-only name opens no file and leaves collectionFile as it was,
-			// possibly null or already closed.
+			// null unless a file is open.
 			file = file.Trim();
 			if (file != String.Empty)
 			{
@@ -144,6 +144,7 @@ namespace WelveLio
 			// Throws if no collection file was ever opened; callers check collectionFile for null
 			// before calling this.
 			Profile.collectionFile.Close();
+			Profile.collectionFile = null;
 		}
 
 		//

@@ -22,10 +22,8 @@ namespace WelveLio{
 
 		public override bool process(){
 			try {
-				// The prepared paths replace the fields, so a second run prepares the already
-				// prepared values again.
-				file = Profile.prepFile(file);
-				to = Profile.prepFile(to);
+				string file = Profile.prepFile(this.file);
+				string to = Profile.prepFile(this.to);
 				Profile.log("Rename: moving "+file+" to "+to);
 
 				if(!File.Exists(file)){
@@ -33,11 +31,12 @@ namespace WelveLio{
 					return failure();
 				}
 
-				// With replace true an existing target is left in place, and File.Move then
-				// throws, which the catch below reports as a failure.
 				if(File.Exists(to) && !replace){
 					Profile.log("ERROR (Rename): "+to+" already exists.");
 					return failure();
+				}
+				if(File.Exists(to)){
+					File.Delete(to);
 				}
 
 				File.Move(file, to);

@@ -71,6 +71,21 @@ namespace ScriptRunner.Tests
         }
 
         [Fact]
+        public void CollectWithoutAFileAfterOneWithAFile()
+        {
+            using(EchoPeer peer = new EchoPeer())
+            {
+                Harness.RunOnce("<script name='main'>" + peer.Device
+                    + "<collect string='a;' behavior='tt' terminator=';' file='c.txt' aftercollection='|' timeout='3000'/>"
+                    + "<collect string='b;' behavior='tt' terminator=';' var='v' aftercollection='|' timeout='3000'/>"
+                    + "<write file='o.txt' string='[v]'/></script>");
+
+                Assert.Equal("a|", Harness.Read("data/c.txt"));
+                Assert.Equal("b", Harness.Read("o.txt"));
+            }
+        }
+
+        [Fact]
         public void HexBytesCharsAndSendfile()
         {
             using(EchoPeer peer = new EchoPeer())

@@ -60,6 +60,20 @@ namespace ScriptRunner.Tests
         }
 
         [Fact]
+        public void RenameReplacesAnExistingTargetAndPreparesItsPathsOnEachRun()
+        {
+            Harness.Lay("<script name='main'><rename file='a.txt' to='b.txt'/><set var='i' value='0'/>"
+                + "<while condition='[i] LT 3'><math var='i' expression='[i] + 1'/><rename file='in[i].txt' to='out[i].txt'/></while></script>");
+            Harness.Put("a.txt", "new");
+            Harness.Put("b.txt", "old");
+            for(int i = 1; i <= 3; i++)
+                Harness.Put("in" + i + ".txt", "" + i);
+            Harness.RunOnce(null);
+
+            Assert.Equal("new|1|2|3", Harness.Read("b.txt") + "|" + Harness.Read("out1.txt") + "|" + Harness.Read("out2.txt") + "|" + Harness.Read("out3.txt"));
+        }
+
+        [Fact]
         public void ImportLoadsScriptsFromAnotherFile()
         {
             Harness.Lay("<script name='startup'><import file='more.xml'/></script>");
@@ -78,6 +92,16 @@ namespace ScriptRunner.Tests
                 + "<parse type='hex2vars' hexvar='h' vars='x, y, z' reverse='true'/></script>");
 
             Assert.Equal("0102FFFFFFFFFE|258|255|-2", Profile.prepare("[h]|[x]|[y]|[z]"));
+        }
+
+        [Fact]
+        public void ParseReversesTheBytesOnlyWhenAsked()
+        {
+            Harness.RunOnce("<script name='main'><set var='a' value='258' type='int16'/><set vars='x, y' types='int16, int16'/>"
+                + "<parse type='vars2hex' hexvar='plain' vars='a'/><parse type='hex2vars' hexvar='plain' vars='x'/>"
+                + "<parse type='vars2hex' hexvar='reversed' vars='a' reverse='true'/><parse type='hex2vars' hexvar='reversed' vars='y' reverse='true'/></script>");
+
+            Assert.Equal("0201|258|0102|258", Profile.prepare("[plain]|[x]|[reversed]|[y]"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using WelveLio;
 using Xunit;
 
@@ -50,6 +51,15 @@ namespace ScriptRunner.Tests
 
             Harness.WaitFor(() => Harness.Read("o.txt").Length == 9);
             Assert.Equal("earlylate", Harness.Read("o.txt"));
+        }
+
+        [Fact]
+        public void MultitaskTimeoutStopsItsBody()
+        {
+            Harness.RunOnce("<script name='main'><multitask timeout='200'><pause ms='700'/><write file='o.txt' string='late'/></multitask></script>");
+
+            Thread.Sleep(500);
+            Assert.Equal("", Harness.Read("o.txt"));
         }
 
         [Fact]
