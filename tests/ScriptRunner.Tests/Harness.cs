@@ -87,9 +87,9 @@ namespace ScriptRunner.Tests
         }
 
         /// <summary>
-        /// Starts ScriptRunner.exe in the laid folder and returns what it printed.
+        /// Starts ScriptRunner.exe in the laid folder.
         /// </summary>
-        public static string Exe(string args, string home = null)
+        public static Process Start(string args, string home = null)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(Profile).Assembly.Location + "\" " + args);
             info.WorkingDirectory = dir;
@@ -98,7 +98,15 @@ namespace ScriptRunner.Tests
             info.RedirectStandardError = true;
             if(home != null)
                 info.EnvironmentVariables["HOME"] = home;
-            using(Process p = Process.Start(info))
+            return Process.Start(info);
+        }
+
+        /// <summary>
+        /// Runs ScriptRunner.exe to its end and returns what it printed.
+        /// </summary>
+        public static string Exe(string args, string home = null)
+        {
+            using(Process p = Start(args, home))
             {
                 string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 Assert.True(p.WaitForExit(60000));
