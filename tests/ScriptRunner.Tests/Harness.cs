@@ -87,26 +87,26 @@ namespace ScriptRunner.Tests
         }
 
         /// <summary>
-        /// Starts ScriptRunner.exe in the laid folder.
+        /// Starts ScriptRunner.exe in the laid folder, with one environment variable NAME=value.
         /// </summary>
-        public static Process Start(string args, string home = null)
+        public static Process Start(string args, string environment = null)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(Profile).Assembly.Location + "\" " + args);
             info.WorkingDirectory = dir;
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
-            if(home != null)
-                info.EnvironmentVariables["HOME"] = home;
+            if(environment != null)
+                info.EnvironmentVariables[environment.Split('=')[0]] = environment.Substring(environment.IndexOf('=') + 1);
             return Process.Start(info);
         }
 
         /// <summary>
         /// Runs ScriptRunner.exe to its end and returns what it printed.
         /// </summary>
-        public static string Exe(string args, string home = null)
+        public static string Exe(string args, string environment = null)
         {
-            using(Process p = Start(args, home))
+            using(Process p = Start(args, environment))
             {
                 string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 Assert.True(p.WaitForExit(60000));

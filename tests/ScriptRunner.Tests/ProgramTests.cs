@@ -47,7 +47,7 @@ namespace ScriptRunner.Tests
             string home = Path.Combine(Harness.dir, "home");
             string today = DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
-            Harness.Exe("test", home);
+            Harness.Exe("test", "HOME=" + home);
 
             string values = Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "welvelio", "values.xml");
             Assert.Contains(">" + today + "<", File.ReadAllText(values));
@@ -57,7 +57,7 @@ namespace ScriptRunner.Tests
             File.WriteAllText(values, Regex.Replace(File.ReadAllText(values), "(DateInstalled\"\\s+type=\"string\">)[^<]*", "${1}" + aged));
             File.Delete(Path.Combine(Harness.ProfileDir, "o.txt"));
 
-            Assert.Contains("ERROR: Trial version has expired.", Harness.Exe("test", home));
+            Assert.Contains("ERROR: Trial version has expired.", Harness.Exe("test", "HOME=" + home));
             Assert.False(File.Exists(Path.Combine(Harness.ProfileDir, "o.txt")));
         }
     }
