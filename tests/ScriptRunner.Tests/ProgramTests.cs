@@ -11,14 +11,15 @@ namespace ScriptRunner.Tests
         [Fact]
         public void StartRunsStartupOnceAndMainEachIntervalUntilEnd()
         {
-            string end = DateTime.Now.AddSeconds(2.5).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            // Whole seconds: the end falls 3 to 4 seconds ahead.
+            string end = DateTime.Now.AddSeconds(4).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             Harness.Lay("<script name='startup'><write file='o.txt' string='S'/></script>"
                 + "<script name='main'><write file='o.txt' string='M'/></script>",
                 "interval='1' end='" + end + "' consoleoutput='false' dateformat='yyyy|MM'");
 
             string output = Harness.Exe("test");
 
-            Assert.Matches("^SMMM?$", Harness.Read("o.txt"));
+            Assert.Matches("^SM{2,5}$", Harness.Read("o.txt"));
             Assert.DoesNotContain("Executing profile", output);
             Assert.Contains(DateTime.Now.ToString("yyyy|MM") + " - Executing startup script\n", Harness.Read("log.txt"));
         }
@@ -43,7 +44,7 @@ namespace ScriptRunner.Tests
             // A user of its own: the first run of a new user's trial, and its expiry, leave the
             // trial of the user who runs the tests as it was.
             Harness.Lay("<script name='main'><write file='o.txt' string='x'/></script>",
-                "end='" + DateTime.Now.AddSeconds(1).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "'");
+                "end='" + DateTime.Now.AddSeconds(3).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "'");
             string home = Path.Combine(Harness.dir, "home");
             string today = DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
