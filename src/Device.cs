@@ -98,11 +98,7 @@ namespace WelveLio
             Thread wait = new Thread(collectionBehavior.waitForCompletion);
             wait.IsBackground = true;
             wait.Start();
-            bool completed = true;
-            if(timeout > 0)
-                completed = wait.Join(timeout);
-            else
-                wait.Join();
+            bool completed = wait.Join(timeout > 0 ? timeout : Timeout.Infinite);
             collectionBehavior.destroy();
             stopWatchingConnection();
             if(!completed)

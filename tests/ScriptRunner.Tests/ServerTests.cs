@@ -25,22 +25,35 @@ namespace ScriptRunner.Tests
             return port;
         }
 
-        private static Process Serve(int port, string file, string args)
+        /// <summary>
+        /// Starts the server, waits until its port answers, runs the program against it, and ends
+        /// the server.
+        /// </summary>
+        private static void Serve(int port, string file, string args, Action run)
         {
-            Process server = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false });
-            Harness.WaitFor(() =>
+            using(Process server = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
             {
+                Harness.WaitFor(() =>
+                {
+                    try
+                    {
+                        new TcpClient("127.0.0.1", port).Close();
+                        return true;
+                    }
+                    catch(SocketException)
+                    {
+                        return false;
+                    }
+                }, 10000);
                 try
                 {
-                    new TcpClient("127.0.0.1", port).Close();
-                    return true;
+                    run();
                 }
-                catch(SocketException)
+                finally
                 {
-                    return false;
+                    server.Kill();
                 }
-            }, 10000);
-            return server;
+            }
         }
 
         private static void Call(string file, string args, string input = null)
@@ -69,17 +82,10 @@ namespace ScriptRunner.Tests
                 + "<email to='you@example.test' subject='hello' message='body' files='a.txt' wait='true' result='sent'/></script>");
             Harness.Put("a.txt", "attached");
             string mail = Path.Combine(Harness.dir, "mail");
-            using(Process server = Serve(port, "/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mail))
+            Serve(port, "/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mail, () =>
             {
-                try
-                {
-                    Harness.RunOnce(null);
-                }
-                finally
-                {
-                    server.Kill();
-                }
-            }
+                Harness.RunOnce(null);
+            });
 
             Assert.Equal("false|true", Profile.prepare("[early]|[sent]"));
             string message = File.ReadAllText(Directory.GetFiles(Path.Combine(mail, "new"))[0]);
@@ -98,18 +104,11 @@ namespace ScriptRunner.Tests
             File.WriteAllBytes(Path.Combine(Harness.ProfileDir, "blob.bin"), blob);
             string root = Path.Combine(Harness.dir, "ftp");
             Directory.CreateDirectory(root);
-            using(Process server = Serve(port, "/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -d " + root + " -u user -P pw"))
+            Serve(port, "/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -d " + root + " -u user -P pw", () =>
             {
-                try
-                {
-                    Harness.RunOnce(null);
-                    Assert.False(Profile.commandScriptHash["bad"].run());
-                }
-                finally
-                {
-                    server.Kill();
-                }
-            }
+                Harness.RunOnce(null);
+                Assert.False(Profile.commandScriptHash["bad"].run());
+            });
 
             Assert.Equal(blob, File.ReadAllBytes(Path.Combine(root, "up.bin")));
             Assert.False(File.Exists(Path.Combine(root, "bad.bin")));
@@ -137,18 +136,11 @@ namespace ScriptRunner.Tests
             if(!Directory.Exists("/home/scriptrunner"))
                 Call("useradd", "-m scriptrunner");
             Call("chpasswd", "", "scriptrunner:s3cret\n");
-            using(Process server = Serve(port, "/usr/sbin/sshd", "-D -f " + ssh + "/config"))
+            Serve(port, "/usr/sbin/sshd", "-D -f " + ssh + "/config", () =>
             {
-                try
-                {
-                    Harness.RunOnce(null);
-                    Assert.False(Profile.commandScriptHash["bad"].run());
-                }
-                finally
-                {
-                    server.Kill();
-                }
-            }
+                Harness.RunOnce(null);
+                Assert.False(Profile.commandScriptHash["bad"].run());
+            });
 
             Assert.Equal(blob, File.ReadAllBytes("/home/scriptrunner/" + name));
             File.Delete("/home/scriptrunner/" + name);
@@ -163,17 +155,10 @@ namespace ScriptRunner.Tests
             Harness.Lay("<script name='main'><watchdogservice key='k' app='one'/><watchdogservice key='k' app='two'/><watchdogstop key='k' app='two'/>"
                 + "<watchdogservice key='' app='three'/><write file='o.txt' string='!'/></script>", "end='" + end + "'");
             string state = Path.Combine(Harness.dir, "state.json");
-            using(Process server = Serve(port, Stubs("watchdog/watchdog.py"), port + " " + state))
+            Serve(port, Stubs("watchdog/watchdog.py"), port + " " + state, () =>
             {
-                try
-                {
-                    Harness.Exe("test", "http_proxy=http://127.0.0.1:" + port);
-                }
-                finally
-                {
-                    server.Kill();
-                }
-            }
+                Harness.Exe("test", "http_proxy=http://127.0.0.1:" + port);
+            });
 
             Assert.Matches("\"one\": \\{\"state\": \"serviced\", \"time\": \"[-0-9T:]+\"\\}, \"two\": \\{\"state\": \"stopped\"", File.ReadAllText(state));
             Assert.Contains("WatchdogService: The remote server returned an error: (400) Bad Request.", Harness.Read("log.txt"));
