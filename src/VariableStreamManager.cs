@@ -159,6 +159,8 @@ namespace WelveLio
             { 
                 try
                 {
+                    // One line at a time: the sending threads share the one writer.
+                    lock(outputStreams)
                     if(outputStreams.ContainsKey(currentOutputThread) && outputStreams[currentOutputThread] != null && outputStreams[currentOutputThread].IsConnected)
                     {
                         outputStreamWriter = new StreamWriter(outputStreams[currentOutputThread]);
