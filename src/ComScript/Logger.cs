@@ -4,7 +4,8 @@ namespace ComScript
 {
     /// <summary>
     /// Appends text, as given, to the profile's log file. Scripts, multitasks and e-mail threads
-    /// log at once, so every write takes the same lock.
+    /// log at once, so every write takes the same lock. A log file that can't be opened (a profile
+    /// folder that doesn't exist) leaves nothing written, and Profile.parse reports the profile.
     /// </summary>
     public class Logger
     {
@@ -21,8 +22,12 @@ namespace ComScript
         {
             lock(locker)
             {
-                writer = File.AppendText(path);
-                writer.AutoFlush = true;
+                try
+                {
+                    writer = File.AppendText(path);
+                    writer.AutoFlush = true;
+                }
+                catch(IOException) {}
             }
         }
 

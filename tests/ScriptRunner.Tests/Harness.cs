@@ -102,7 +102,7 @@ namespace ScriptRunner.Tests
         }
 
         /// <summary>
-        /// Runs ScriptRunner.exe to its end and returns what it printed.
+        /// Runs ScriptRunner.exe to its end, which must be a normal one, and returns what it printed.
         /// </summary>
         public static string Exe(string args, string environment = null)
         {
@@ -110,6 +110,7 @@ namespace ScriptRunner.Tests
             {
                 string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 Assert.True(p.WaitForExit(60000));
+                Assert.True(p.ExitCode == 0, output);
                 return output;
             }
         }

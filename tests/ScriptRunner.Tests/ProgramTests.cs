@@ -25,7 +25,7 @@ namespace ScriptRunner.Tests
         }
 
         [Fact]
-        public void ParseOnlyReportsUnknownCommandsAndAttributesAndRunsNothing()
+        public void ParseReportsUnknownCommandsAttributesAndMissingProfilesAndRunsNothing()
         {
             Harness.Lay("<script name='main'><write file='o.txt' string='x'/></script>");
             Assert.Contains("Profile parsing complete", Harness.Exe("test -p"));
@@ -36,6 +36,11 @@ namespace ScriptRunner.Tests
             Harness.Put("Profile.xml", "<profile><script name='main'><write file='o.txt' string='x' colour='red'/></script></profile>");
             Assert.Contains("\"write\" has no attribute named \"colour\"", Harness.Exe("test"));
             Assert.False(File.Exists(Path.Combine(Harness.ProfileDir, "o.txt")));
+
+            // A profile name with no folder is reported the same way, and the program ends normally.
+            string missing = Harness.Exe("nosuch");
+            Assert.Contains("Profile Parsing Exception: ", missing);
+            Assert.Contains(Path.Combine("profiles", "nosuch", "Profile.xml"), missing);
         }
 
         [Fact]
