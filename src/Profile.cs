@@ -682,11 +682,9 @@ namespace WelveLio
 			try {
 				string[] vars = variables.Split(',');
 				line = Profile.prepare(line);
-				// Multi collapses runs of the delimiter into one. The delimiter is used as a regex
-				// here, so special characters such as | or . change the match.
-				if ( multi ) line = Regex.Replace(line,delim + "+",delim);
-				// Only the split delimiter is prepared; the collapse above uses it raw.
 				string[] tokens = new string[]{Profile.prepare(delim)};
+				// Multi collapses runs of the prepared delimiter into one, matched as plain text.
+				if ( multi ) line = Regex.Replace(line,"(?:" + Regex.Escape(tokens[0]) + ")+",tokens[0].Replace("$", "$$"));
 				string[] lineTokens = line.Split(tokens,StringSplitOptions.None);
 
 				// Extra tokens or extra variable names are ignored, and a blank name skips its

@@ -27,12 +27,13 @@ namespace ScriptRunner.Tests
             Harness.Lay("<script name='main'><loadvars type='text' file='in.txt' line='2' delimiter=';' vars='a, , c'/>"
                 + "<loadvars string='XXYYZ' chars='2' vars='d,e,f'/>"
                 + "<loadvars string='1  2 3' delimiter=' ' multi='true' vars='g,h,i'/>"
-                + "<write file='o.txt' string='[a][c]|[d][e][f]|[g][h][i]'/>"
+                + "<loadvars string='4{9}{9}5' multi='true' vars='j,k'/>"
+                + "<write file='o.txt' string='[a][c]|[d][e][f]|[g][h][i]|[j][k]'/>"
                 + "<loadvars type='text' file='in.txt' line='5' vars='x'/></script>");
             Harness.Put("in.txt", "skip;me;now\nA;B;C\n");
             Harness.RunOnce(null);
 
-            Assert.Equal("AC|XXYY[f]|123", Harness.Read("o.txt"));
+            Assert.Equal("AC|XXYY[f]|123|45", Harness.Read("o.txt"));
             Assert.Contains("Looking for line 5 but only found 2", Harness.Read("log.txt"));
         }
 
