@@ -132,6 +132,8 @@ namespace WelveLio
 
 		public override void closeConnection () {
 			tcpClient.Close ();
+			// A closed client has no socket left for isConnected and openConnection.
+			tcpClient = new TcpClient ();
 		}
 		
 		public override bool isConnected () {
@@ -154,8 +156,8 @@ namespace WelveLio
 					}
 					ip = Profile.prepare(ip);
 					// Errors here and in the connect below are logged, not thrown, so callers
-					// check isConnected.
-					host = Dns.GetHostEntry(ip);
+					// check isConnected. An address is taken as it is, with no lookup.
+					host = new IPHostEntry { AddressList = Dns.GetHostAddresses(ip) };
 					if (host.AddressList.GetLength (0) > 0) {
 						if (networkStream != null) {
 							networkStream.Flush ();
@@ -246,12 +248,11 @@ namespace WelveLio
 				try {
 					StreamPacket dataPackage = (StreamPacket)asyn.AsyncState;
 					int byteRead = dataPackage.networkStream.EndRead (asyn);
-					// The array has one more char than bytes read, so the string may end with a
-					// trailing null char.
+					// The string holds only the chars decoded.
 					char[] chars = new char[byteRead + 1];
 					Decoder d = Encoding.UTF8.GetDecoder ();
-					d.GetChars (dataPackage.dataBuffer, 0, byteRead, chars, 0);
-					string s = new String (chars);
+					int charCount = d.GetChars (dataPackage.dataBuffer, 0, byteRead, chars, 0);
+					string s = new String (chars, 0, charCount);
 					collectionBehavior.process (s);
 					Profile.debug ("Collected: " + s.Length);
 					WaitForData ();

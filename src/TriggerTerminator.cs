@@ -230,7 +230,7 @@ namespace WelveLio
                 // extra 3, and those 3 characters are cut from the end of dataStream.
                 int extra = tail.Length - beforeTail.Length;
                 int length = dataStream.Length - extra;
-                if (length > 0)
+                if (length >= 0)
                 {
                     dataStream = dataStream.Substring(0, length);
                 }

@@ -59,12 +59,13 @@ namespace ScriptRunner.Tests
         {
             using(EchoPeer peer = new EchoPeer())
             {
-                Harness.RunOnce("<script name='main'>" + peer.Device
+                Harness.RunOnce("<script name='main'>" + peer.Device + "<closeport/>"
                     + "<collect string='noise START abc END{13}' behavior='tt' trigger='START' terminator='END' var='got' file='c.txt' aftercollection='{10}' timeout='3000'/>"
                     + "<collect string='xSTARTdefENDx' behavior='tt' trigger='START' terminator='END' keeptrigger='true' keepterminator='true' var='kept' file='c.txt' timeout='3000'/>"
+                    + "<collect string='xSTARTEND' behavior='tt' trigger='START' terminator='END' var='none' timeout='3000'/>"
                     + "<closeport/></script>");
 
-                Assert.Equal(" abc |STARTdefEND", Profile.prepare("[got]|[kept]"));
+                Assert.Equal(" abc |STARTdefEND|", Profile.prepare("[got]|[kept]|[none]"));
                 Assert.Equal(" abc \nSTARTdefEND", Harness.Read("data/c.txt"));
                 Assert.False(Profile.device.isConnected());
             }
