@@ -31,12 +31,13 @@ namespace WelveLio {
 
 			Thread t = new Thread(
 				delegate(){
+					MailMessage m = null;
 					try{
 						Profile.log("Email: Sending '"+subject+"' to "+to);
 						// The default account must already be registered by an EmailAccount
 						// command, or the lookup throws and is reported as a send failure.
 						EmailAccount fromAct = Profile.emailAccounts[Profile.defaultEmail];
-						MailMessage m = new MailMessage();
+						m = new MailMessage();
 
 						m.From = new MailAddress(fromAct.address);
 						m.To.Add(Profile.subVars(to));
@@ -64,6 +65,12 @@ namespace WelveLio {
 						result = false;
 						if(resultVar != ""){
 							Profile.setVariable(resultVar, "false");
+						}
+					}finally{
+						// Closes the attachments' files; Mono's MailMessage.Dispose leaves them open.
+						if(m != null){
+							m.Attachments.Dispose();
+							m.Dispose();
 						}
 					}
 				});

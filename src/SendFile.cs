@@ -13,7 +13,7 @@ namespace WelveLio
         public override string[] attributes { 
             get
             {
-                return new string[] {"localfile", "remotefile", "username", "password", "ip", "hostname", "sftp", "wait"};
+                return new string[] {"localfile", "remotefile", "username", "password", "ip", "hostname", "sftp", "wait", "hostkey"};
             }
         }
         
@@ -64,6 +64,7 @@ namespace WelveLio
             }
             catch(Exception e)
             {
+                Profile.log("SendFile ERROR: " + e.Message);
                 result = false;
             }
             
@@ -87,6 +88,9 @@ namespace WelveLio
 				ThreadStart ts = () =>
 				{
 					WinSCP sftp = new WinSCP(ip, user, pass);
+					// A host key given in the profile is the one the server must present; without
+					// one, the key the server presents is taken.
+					sftp.hostkey = Profile.prepare(hostkey);
 					if(sftp.getHostKey()){
 						result = sftp.sendFile(src, dst);
 					}
@@ -119,14 +123,15 @@ namespace WelveLio
                     request.UsePassive = true;
                     request.UseBinary = true;
 
-                    FileStream streamFileToUpload = File.OpenRead(src);
-                    byte[] data = new byte[streamFileToUpload.Length];
-                    streamFileToUpload.Read(data, 0, data.Length);
-                    streamFileToUpload.Close();
+                    byte[] data;
+                    using(FileStream streamFileToUpload = File.OpenRead(src))
+                    {
+                        data = new byte[streamFileToUpload.Length];
+                        streamFileToUpload.Read(data, 0, data.Length);
+                    }
 
-                    Stream myFtpStream = request.GetRequestStream();
-                    myFtpStream.Write(data, 0, data.Length);
-                    myFtpStream.Close();
+                    using(Stream myFtpStream = request.GetRequestStream())
+                        myFtpStream.Write(data, 0, data.Length);
 
                     result = true;
                 }
@@ -158,6 +163,8 @@ namespace WelveLio
                 sftp = bool.Parse(XmlNode.Attributes.GetNamedItem("sftp").Value);
             if(XmlNode.Attributes.GetNamedItem("wait") != null)
                 wait = bool.Parse(XmlNode.Attributes.GetNamedItem("wait").Value);
+            if(XmlNode.Attributes.GetNamedItem("hostkey") != null)
+                hostkey = XmlNode.Attributes.GetNamedItem("hostkey").Value;
 
             script = Profile.profileDirectory + DateTime.Now.ToBinary().ToString() + ".txt";
         }

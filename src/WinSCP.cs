@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 
 namespace WelveLio
@@ -50,13 +51,16 @@ namespace WelveLio
             // non-zero ExitCode.
             wscp.StandardInput.WriteLine("option batch abort");
             wscp.StandardInput.WriteLine("option confirm off");
-            wscp.StandardInput.WriteLine("open " + singleLine(user) + ":" + singleLine(pass) + "@" + singleLine(ip) + " -hostkey=\""+singleLine(hostkey)+"\"");
-            wscp.StandardInput.WriteLine("put "+singleLine(source) +" "+singleLine(dest));
+            // The session URL takes the user and password URL-encoded, and put takes quoted paths.
+            wscp.StandardInput.WriteLine("open " + Uri.EscapeDataString(singleLine(user)) + ":" + Uri.EscapeDataString(singleLine(pass)) + "@" + singleLine(ip) + " -hostkey=\""+singleLine(hostkey)+"\"");
+            wscp.StandardInput.WriteLine("put \""+singleLine(source) +"\" \""+singleLine(dest)+"\"");
             wscp.StandardInput.WriteLine("exit");
             wscp.StandardInput.Close();
             wscp.WaitForExit();
+            int exitCode = wscp.ExitCode;
+            wscp.Dispose();
 
-            if (wscp.ExitCode != 0)
+            if (exitCode != 0)
             {
                 return false;
             }
@@ -90,10 +94,11 @@ namespace WelveLio
             wscp.StandardInput.WriteLine("option confirm off");
             // Opening without -hostkey lets WinSCP print the server's key, which dataReceived then
             // captures.
-            wscp.StandardInput.WriteLine("open " + singleLine(user) + ":" + singleLine(pass) + "@" + singleLine(ip));
+            wscp.StandardInput.WriteLine("open " + Uri.EscapeDataString(singleLine(user)) + ":" + Uri.EscapeDataString(singleLine(pass)) + "@" + singleLine(ip));
             wscp.StandardInput.WriteLine("exit");
             wscp.StandardInput.Close();
             wscp.WaitForExit();
+            wscp.Dispose();
 
             // hostkey is set from the output event handlers, which have finished once WaitForExit
             // returns.
@@ -109,9 +114,9 @@ namespace WelveLio
             {
                 if (e.Data != null)
                 {
-                    // Only the first output line naming an RSA or DSA key is taken, and the whole
-                    // line becomes the hostkey; keys of other kinds are never captured.
-                    if (e.Data.Contains("ssh-rsa")||e.Data.Contains("ssh-dsa")||e.Data.Contains("ssh-dss"))
+                    // Only the first output line naming an RSA, DSA, Ed25519 or ECDSA key is taken,
+                    // and the whole line becomes the hostkey.
+                    if (e.Data.Contains("ssh-rsa")||e.Data.Contains("ssh-dsa")||e.Data.Contains("ssh-dss")||e.Data.Contains("ssh-ed25519")||e.Data.Contains("ecdsa-sha2"))
                     {
                         hostkey = e.Data;
                         Profile.debug("WinSCP: setting hostkey to "+e.Data);

@@ -2,13 +2,15 @@
 # Stand-in for WinSCP's console program (WinSCP.com), a Windows program that can't be had here.
 # It reads the batch commands that WinSCP.cs writes on standard input and hands the work to
 # OpenSSH's tools: ssh-keyscan for the server's host key, sshpass with sftp for put.
-#   open USER:PASS@HOST[:PORT] [-hostkey="KEY"]   without -hostkey: print the server's RSA key
-#                                                  and stop, as batch abort does on an unknown key;
-#                                                  with it: refuse a key that is not the server's
-#   put SRC DST                                    upload SRC to DST
+#   open USER:PASS@HOST[:PORT] [-hostkey="KEY"]   USER and PASS URL-encoded; without -hostkey:
+#                                                  print the server's host key and stop, as batch
+#                                                  abort does on an unknown key; with it: refuse a
+#                                                  key that is not the server's
+#   put SRC DST                                    upload SRC to DST; "quoted" paths may hold
+#                                                  spaces ("" for a quote)
 #   option ..., exit                               nothing to do
 # Exits non-zero on the first failure, as "option batch abort" does.
-import os, re, subprocess, sys, tempfile
+import os, re, subprocess, sys, tempfile, urllib.parse
 
 
 def fail(message):
@@ -17,11 +19,12 @@ def fail(message):
 
 
 def server_key(host, port):
-    scan = subprocess.run(["ssh-keyscan", "-t", "rsa", "-p", port, host], capture_output=True, text=True)
-    for line in scan.stdout.splitlines():
-        fields = line.split()
-        if len(fields) == 3 and fields[1] == "ssh-rsa":
-            return "ssh-rsa " + fields[2]
+    # The key that an SSH client prefers, of those the server has.
+    scan = subprocess.run(["ssh-keyscan", "-p", port, host], capture_output=True, text=True)
+    keys = dict(line.split()[1:] for line in scan.stdout.splitlines() if len(line.split()) == 3)
+    for kind in ("ssh-ed25519", "ecdsa-sha2-nistp256", "ecdsa-sha2-nistp384", "ecdsa-sha2-nistp521", "ssh-rsa"):
+        if kind in keys:
+            return kind + " " + keys[kind]
     fail("could not read the host key of " + host)
 
 
@@ -29,10 +32,11 @@ session = None
 for command in sys.stdin:
     command = command.strip()
     if command.startswith("open "):
-        match = re.match(r'open (.*?):(.*)@([^@\s]+)(?: -hostkey="(.*)")?$', command)
+        match = re.match(r'open ([^:@\s]*):([^:@\s]*)@([^@\s]+)(?: -hostkey="(.*)")?$', command)
         if not match:
             fail("bad open command")
         user, password, host, hostkey = match.groups()
+        user, password = urllib.parse.unquote(user), urllib.parse.unquote(password)
         host, _, port = host.partition(":")
         port = port or "22"
         key = server_key(host, port)
@@ -50,7 +54,11 @@ for command in sys.stdin:
         if session is None:
             fail("not connected")
         user, password, host, port, known = session
-        source, destination = command[4:].split(None, 1)
+        paths = [quoted.replace('""', '"') if quoted else plain
+                 for quoted, plain in re.findall(r'"((?:[^"]|"")*)"|(\S+)', command[4:])]
+        if len(paths) != 2:
+            fail("put takes a source and a destination")
+        source, destination = paths
         upload = subprocess.run(
             ["sshpass", "-p", password, "sftp", "-q", "-P", port, "-o", "BatchMode=no",
              "-o", "UserKnownHostsFile=" + known, "-o", "StrictHostKeyChecking=yes",

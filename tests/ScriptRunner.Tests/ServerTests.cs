@@ -79,7 +79,7 @@ namespace ScriptRunner.Tests
             int port = FreePort();
             Harness.Lay("<script name='startup'><set onfail='continue'/><email to='you@example.test' subject='early' wait='true' result='early'/></script>"
                 + "<script name='main'><emailaccount address='me@example.test' server='127.0.0.1' port='" + port + "' default='true'/>"
-                + "<email to='you@example.test' subject='hello' message='body' files='a.txt' wait='true' result='sent'/></script>");
+                + "<email to='you@example.test' subject='hello' message='body' files='a.txt' wait='true' result='sent'/><write file='a.txt' string=' more'/></script>");
             Harness.Put("a.txt", "attached");
             string mail = Path.Combine(Harness.dir, "mail");
             Serve(port, "/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mail, () =>
@@ -88,6 +88,7 @@ namespace ScriptRunner.Tests
             });
 
             Assert.Equal("false|true", Profile.prepare("[early]|[sent]"));
+            Assert.Equal("attached more", Harness.Read("a.txt"));
             string message = File.ReadAllText(Directory.GetFiles(Path.Combine(mail, "new"))[0]);
             Assert.Contains("Subject: hello", message);
             Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("attached")), message);
@@ -118,33 +119,41 @@ namespace ScriptRunner.Tests
         public void SftpUploadThroughTheWinscpStandIn()
         {
             int port = FreePort();
-            string name = "up" + port + ".bin";
-            Harness.Lay("<script name='main'><sendfile localfile='blob.bin' remotefile='" + name + "' username='scriptrunner' password='s3cret' ip='127.0.0.1:" + port + "' sftp='true'/></script>"
-                + "<script name='bad'><sendfile localfile='blob.bin' remotefile='bad.bin' username='scriptrunner' password='wrong' ip='127.0.0.1:" + port + "' sftp='true'/></script>");
+            string name = "up " + port + ".bin";
+            string send = "<sendfile localfile='blob file.bin' username='scriptrunner' ip='127.0.0.1:" + port + "' sftp='true' ";
+            Harness.Lay("<script name='main'>" + send + "remotefile='" + name + "' password='s3c@r:t'/></script>"
+                + "<script name='pinned'>" + send + "remotefile='pinned.bin' password='s3c@r:t' hostkey='[key]'/></script>"
+                + "<script name='forged'>" + send + "remotefile='forged.bin' password='s3c@r:t' hostkey='ssh-ed25519 AAAAforged'/></script>"
+                + "<script name='bad'>" + send + "remotefile='bad.bin' password='wrong'/></script>");
             byte[] blob = new byte[3000];
             new Random().NextBytes(blob);
-            File.WriteAllBytes(Path.Combine(Harness.ProfileDir, "blob.bin"), blob);
+            File.WriteAllBytes(Path.Combine(Harness.ProfileDir, "blob file.bin"), blob);
             Directory.CreateDirectory(Path.Combine(Harness.dir, "utils", "winscp"));
             File.Copy(Stubs("winscp/WinSCP.com"), Path.Combine(Harness.dir, "utils", "winscp", "WinSCP.com"));
 
             string ssh = Path.Combine(Harness.dir, "sshd");
             Directory.CreateDirectory(ssh);
             Directory.CreateDirectory("/run/sshd");
-            Call("ssh-keygen", "-q -t rsa -N \"\" -f " + ssh + "/key");
+            Call("ssh-keygen", "-q -t ed25519 -N \"\" -f " + ssh + "/key");
             File.WriteAllText(ssh + "/config", "Port " + port + "\nListenAddress 127.0.0.1\nHostKey " + ssh + "/key\nPidFile " + ssh + "/pid\n"
-                + "HostKeyAlgorithms +ssh-rsa\nPasswordAuthentication yes\nUsePAM no\nSubsystem sftp internal-sftp\n");
+                + "PasswordAuthentication yes\nUsePAM no\nSubsystem sftp internal-sftp\n");
             if(!Directory.Exists("/home/scriptrunner"))
                 Call("useradd", "-m scriptrunner");
-            Call("chpasswd", "", "scriptrunner:s3cret\n");
+            Call("chpasswd", "", "scriptrunner:s3c@r:t\n");
             Serve(port, "/usr/sbin/sshd", "-D -f " + ssh + "/config", () =>
             {
                 Harness.RunOnce(null);
+                Profile.setVariable("key", string.Join(" ", File.ReadAllText(ssh + "/key.pub").Split(' '), 0, 2));
+                Assert.True(Profile.commandScriptHash["pinned"].run());
+                Assert.False(Profile.commandScriptHash["forged"].run());
                 Assert.False(Profile.commandScriptHash["bad"].run());
             });
 
             Assert.Equal(blob, File.ReadAllBytes("/home/scriptrunner/" + name));
-            File.Delete("/home/scriptrunner/" + name);
-            Assert.False(File.Exists("/home/scriptrunner/bad.bin"));
+            Assert.Equal(blob, File.ReadAllBytes("/home/scriptrunner/pinned.bin"));
+            foreach(string file in new[] { name, "pinned.bin" })
+                File.Delete("/home/scriptrunner/" + file);
+            Assert.False(File.Exists("/home/scriptrunner/forged.bin") || File.Exists("/home/scriptrunner/bad.bin"));
         }
 
         [Fact]
