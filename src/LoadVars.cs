@@ -128,11 +128,12 @@ namespace WelveLio
         {
             try
             {
+                // Line numbers start at 1; the loop reads that many lines and keeps the last one.
+                // The number is read before the file is opened, so a bad one leaves no file open.
+                int number = int.Parse(Profile.prepare(lineNumber));
                 StreamReader sr = new StreamReader(file);
                 string line = "";
                 int count = 0;
-                // Line numbers start at 1; the loop reads that many lines and keeps the last one.
-                int number = int.Parse(Profile.prepare(lineNumber));
                 while (((count < number) && ((line = sr.ReadLine()) != null)))
                 {
                     count++;

@@ -18,6 +18,7 @@ namespace WelveLio
         private static object locker = new object();
 
         private StreamWriter outputStreamWriter;
+        private Thread lastSending;
 
         public string inStream;
         public string outStream;
@@ -99,6 +100,8 @@ namespace WelveLio
 
         public void sendAllVariables()
         {
+            // setVariable adds variables under the same lock.
+            lock(locker)
             foreach(string variable in variables.Keys)
                 if(variables[variable].isVisible())
                     sendVariable(variable);
@@ -155,11 +158,16 @@ namespace WelveLio
         
         public void sendDataToOutputPipe(string data)
         {
+            Thread previous = null;
             Thread sending = new Thread(delegate()
             { 
                 try
                 {
-                    // One line at a time: the sending threads share the one writer.
+                    // One line at a time, in the order sent: the sending threads share the one
+                    // writer, and each waits for the one before it.
+                    if(previous != null)
+                        previous.Join();
+                    previous = null;
                     lock(outputStreams)
                     if(outputStreams.ContainsKey(currentOutputThread) && outputStreams[currentOutputThread] != null && outputStreams[currentOutputThread].IsConnected)
                     {
@@ -176,6 +184,7 @@ namespace WelveLio
 
             sending.IsBackground = true;
             sending.Name = "Send Data To Output Pipe";
+            previous = Interlocked.Exchange(ref lastSending, sending);
             sending.Start();
         }
         
@@ -219,6 +228,8 @@ namespace WelveLio
                     outputStreams[thread].Disconnect();
                 outputStreams[thread].Dispose();
             }
+            foreach(int thread in inputStreams.Keys)
+                inputStreams[thread].Dispose();
         }
     }
 }

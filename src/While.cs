@@ -20,12 +20,12 @@ namespace WelveLio
         public override bool process()
         {
             bool result = true;
+            CommandScript saveCommandScript = Profile.currentScript;
             try
             {
                 result = true;
                 Profile.log("While: Looping while " + condition);
 
-                CommandScript saveCommandScript = Profile.currentScript;
                 // Makes this body the current script while it loops, so a break inside it can set
                 // Broke on the right script; the outer script is restored after the loop.
                 Profile.currentScript = commandScript;
@@ -37,15 +37,18 @@ namespace WelveLio
                     result = commandScript.run();
                 }
                 Profile.log("While: Exiting loop");
-                // Broke is cleared so the next time this While runs, it starts looping again. An
-                // exception skips this reset and also skips restoring currentScript.
-                commandScript.Broke = false;
-                Profile.currentScript = saveCommandScript;
             }
             catch (Exception e)
             {
                 Profile.log("While: ERROR - " + e.Message);
                 result = false;
+            }
+            finally
+            {
+                // Broke is cleared so the next time this While runs, it starts looping again, and
+                // the outer script is current again, after an exception too.
+                commandScript.Broke = false;
+                Profile.currentScript = saveCommandScript;
             }
             if (!result)
             {
