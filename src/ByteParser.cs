@@ -255,7 +255,7 @@ namespace WelveLio
 			msg = msg.Replace (" ", "");
 			byte[] comBuffer = new byte[msg.Length / 2];
 			for (int i = 0; i < msg.Length; i += 2)
-				comBuffer [i / 2] = (byte)Convert.ToByte (msg.Substring (i, 2), 16);
+				comBuffer [i / 2] = Convert.ToByte (msg.Substring (i, 2), 16);
 			return comBuffer;
 		}
 

@@ -131,12 +131,11 @@ namespace WelveLio
 
 
             Dictionary<string, string> fileProps = new Dictionary<string, string>();
-            string sf = sendFile;
             // File properties are filled in only when sendfile is set; otherwise an empty
             // dictionary is passed.
-            if (sf != string.Empty)
+            if (sendFile != string.Empty)
             {
-                fileProps["file"] = Profile.subVars(sf);
+                fileProps["file"] = Profile.subVars(sendFile);
                 fileProps["start"] = Profile.subVars(start);
                 fileProps["chars"] = Profile.subVars(sendChars);
                 fileProps["lines"] = Profile.subVars(sendLines);

@@ -50,8 +50,7 @@ namespace WelveLio
                 Type classType = Type.GetType(typeName, false, true);
                 if(classType == null)
                     throw new Exception("The command named \"" + XmlNode.ChildNodes[i].Name + "\" is not a recognized ComScript command.");
-                object instance = Activator.CreateInstance(classType);
-                commands[i] = (Command)instance;
+                commands[i] = (Command)Activator.CreateInstance(classType);
                 commands[i].beforeParse(XmlNode.ChildNodes[i]);
                 commands[i].buildFromXmlNode(XmlNode.ChildNodes[i]);
 

@@ -35,8 +35,7 @@ namespace WelveLio{
 			}else{
 				// With no var and no reset, this command does nothing.
 				if(var != ""){
-					DateTime currentDateTime = DateTime.Now;
-					TimeSpan ts = currentDateTime.Subtract(Profile.timeZero);
+					TimeSpan ts = DateTime.Now.Subtract(Profile.timeZero);
 
 					double elapsedTime;
 

@@ -49,7 +49,7 @@ namespace WelveLio {
 							// gives two attachments.
 							string[] attachments = files.Split(',');
 							foreach(string f in attachments){
-								m.Attachments.Add(new System.Net.Mail.Attachment(Profile.prepFile(f.Trim())));
+								m.Attachments.Add(new Attachment(Profile.prepFile(f.Trim())));
 							}
 						 }
 

@@ -33,12 +33,10 @@ namespace WelveLio
 				XmlDocument XmlDoc = new XmlDocument ();
 				XmlDoc.Load (xmlReader);
 				
-				XmlNodeList nodeList;
-
-				nodeList = XmlDoc.GetElementsByTagName("script");
+				XmlNodeList nodeList = XmlDoc.GetElementsByTagName("script");
 				// The loop stops at the first script that fails to build, so later scripts are not
 				// loaded.
-				for (int nodeIdx=0; (nodeIdx < nodeList.Count) && (success != false); nodeIdx++) {
+				for (int nodeIdx=0; nodeIdx < nodeList.Count && success; nodeIdx++) {
 					CommandScript c = new CommandScript ();
 					success = c.buildFromXmlNode (nodeList[nodeIdx]);
 					// A script is stored even when its build failed, and a name that is already

@@ -134,7 +134,7 @@ namespace WelveLio
                 StreamReader sr = new StreamReader(file);
                 string line = "";
                 int count = 0;
-                while (((count < number) && ((line = sr.ReadLine()) != null)))
+                while (count < number && (line = sr.ReadLine()) != null)
                 {
                     count++;
                 }

@@ -313,9 +313,8 @@ namespace WelveLio
 		//
 		public static void waitToBegin()
 		{
-			DateTime now = DateTime.Now;
 			// Only waits if the start time is still ahead; a past or missing start begins at once.
-			if (now.CompareTo(startTime) == -1)
+			if (DateTime.Now.CompareTo(startTime) == -1)
 			{
 				log("Waiting to begin");
 				while (DateTime.Now.CompareTo(startTime) == -1) 
@@ -395,11 +394,9 @@ namespace WelveLio
 			// The loop ends on the end time or the first failure; a failed pass is never retried.
 			while (Profile.checkEndTime() && !fail)
 			{
-				DateTime end;
-				DateTime start = DateTime.Now;
 				// Both pass times are taken in UTC so a daylight-saving shift during a pass does
 				// not skew the sleep.
-				start = start.ToUniversalTime();
+				DateTime start = DateTime.Now.ToUniversalTime();
 				Profile.log("Executing profile");
 				// The startup script runs once, before the first main pass; if it fails, main
 				// never runs.
@@ -430,8 +427,7 @@ namespace WelveLio
 				// running the profile again
 				if ( !fail ) 
 				{
-					end = DateTime.Now;
-					end = end.ToUniversalTime();
+					DateTime end = DateTime.Now.ToUniversalTime();
 					waitForInterval(start,end);
 					GC.Collect(0);
 				}
@@ -760,8 +756,7 @@ namespace WelveLio
 		}
 
 		public static bool debugging() {
-			bool debugVar = Profile.getVarValue("_debug", Profile.debugMode);
-			return debugVar;
+			return Profile.getVarValue("_debug", Profile.debugMode);
 		}
 
 		public static bool getVarValue(string boolString, bool defaultValue) {
