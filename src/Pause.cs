@@ -21,15 +21,15 @@ namespace WelveLio{
 		
 		public override bool process ()
 		{
-			string unit;
+			string amount;
 			int multiplier;
 
 			// When both attributes are given, seconds wins.
 			if(seconds != string.Empty){
-				unit = seconds;
+				amount = seconds;
 				multiplier = 1000;
 			}else if(milliseconds != string.Empty){
-				unit = milliseconds;
+				amount = milliseconds;
 				multiplier = 1;
 			}else{
 				// With neither attribute the pause does nothing and counts as success.
@@ -37,7 +37,7 @@ namespace WelveLio{
 			}
 
 			// For example, seconds="3" gives 3000 ms; a very large value can overflow int.
-			int milliSeconds = Profile.prepareInt(unit) * multiplier;
+			int milliSeconds = Profile.prepareInt(amount) * multiplier;
 
 			Profile.log("Pause: processing stopped for " + milliSeconds + " milliseconds");
 			Thread.Sleep(milliSeconds);

@@ -759,12 +759,12 @@ namespace WelveLio
 			return Profile.getVarValue("_debug", Profile.debugMode);
 		}
 
-		public static bool getVarValue(string boolString, bool defaultValue) {
-			string debugString = Profile.getVariable(boolString);
-			if (debugString != "") {
+		public static bool getVarValue(string name, bool defaultValue) {
+			string value = Profile.getVariable(name);
+			if (value != "") {
 				// A control variable that is not True or False makes bool.Parse throw, inside
 				// every logging and debug call.
-				return bool.Parse(debugString);
+				return bool.Parse(value);
 			}
 			return defaultValue;
 		}

@@ -23,8 +23,8 @@ namespace WelveLio
         public string inStream;
         public string outStream;
 
-        private int currentOutputThread = -1;
-        private int currentInputThread = -1;
+        private int currentOutputIndex = -1;
+        private int currentInputIndex = -1;
 
         private char[] delim = new char[1];
 
@@ -114,7 +114,7 @@ namespace WelveLio
                 try
                 {
                     outputStreams[outputStreams.Count - 1].WaitForConnection();
-                    currentOutputThread++;
+                    currentOutputIndex++;
                     sending = true;
                     sendAllVariables();
                     startOutputPipe();
@@ -139,7 +139,7 @@ namespace WelveLio
                 try
                 {
                     inputStreams[inputStreams.Count - 1].WaitForConnection();
-                    currentInputThread++;
+                    currentInputIndex++;
                     monitorInputPipe();
                     startInputPipe();
                 }
@@ -159,7 +159,7 @@ namespace WelveLio
         public void sendDataToOutputPipe(string data)
         {
             Thread previous = null;
-            Thread sending = new Thread(delegate()
+            Thread sender = new Thread(delegate()
             { 
                 try
                 {
@@ -169,9 +169,9 @@ namespace WelveLio
                         previous.Join();
                     previous = null;
                     lock(outputStreams)
-                    if(outputStreams.ContainsKey(currentOutputThread) && outputStreams[currentOutputThread] != null && outputStreams[currentOutputThread].IsConnected)
+                    if(outputStreams.ContainsKey(currentOutputIndex) && outputStreams[currentOutputIndex] != null && outputStreams[currentOutputIndex].IsConnected)
                     {
-                        outputStreamWriter = new StreamWriter(outputStreams[currentOutputThread]);
+                        outputStreamWriter = new StreamWriter(outputStreams[currentOutputIndex]);
                         outputStreamWriter.AutoFlush = true;
                         outputStreamWriter.WriteLine(data);
                     }
@@ -182,16 +182,16 @@ namespace WelveLio
                 }
             });
 
-            sending.IsBackground = true;
-            sending.Name = "Send Data To Output Pipe";
-            previous = Interlocked.Exchange(ref lastSending, sending);
-            sending.Start();
+            sender.IsBackground = true;
+            sender.Name = "Send Data To Output Pipe";
+            previous = Interlocked.Exchange(ref lastSending, sender);
+            sender.Start();
         }
         
         public void monitorInputPipe()
         {
-            int current = currentInputThread;
-            Thread sending = new Thread(delegate()
+            int current = currentInputIndex;
+            Thread monitor = new Thread(delegate()
             { 
                 try
                 {
@@ -215,21 +215,21 @@ namespace WelveLio
                 }
             });
 
-            sending.IsBackground = true;
-            sending.Name = "Send Data To Output Pipe";
-            sending.Start();
+            monitor.IsBackground = true;
+            monitor.Name = "Monitor Input Pipe";
+            monitor.Start();
         }
 
         public void closeAllStreams()
         {
-            foreach(int thread in outputStreams.Keys)
+            foreach(int index in outputStreams.Keys)
             {
-                if(outputStreams[thread].IsConnected)
-                    outputStreams[thread].Disconnect();
-                outputStreams[thread].Dispose();
+                if(outputStreams[index].IsConnected)
+                    outputStreams[index].Disconnect();
+                outputStreams[index].Dispose();
             }
-            foreach(int thread in inputStreams.Keys)
-                inputStreams[thread].Dispose();
+            foreach(int index in inputStreams.Keys)
+                inputStreams[index].Dispose();
         }
     }
 }
