@@ -80,7 +80,7 @@ namespace WelveLio
                     // when destroy sets kill.
                     while ((!found || !timeElapsed) && !kill)
                     {
-                        Thread.Sleep(100);
+                        Thread.Sleep(sleepTime);
                     }
                 });
 
@@ -94,7 +94,7 @@ namespace WelveLio
                         // measured after the trigger is seen.
                         while (!collecting && !kill)
                         {
-                            Thread.Sleep(100);
+                            Thread.Sleep(sleepTime);
                         }
                         if (milliseconds > 0 && !kill)
                         {
