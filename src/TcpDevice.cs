@@ -4,7 +4,6 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using WelveLio;
 
 namespace WelveLio
 {
@@ -79,12 +78,12 @@ namespace WelveLio
 					byte[] bytes;
 					switch(this.transType)
 					{
-						case (Device.TransmissionType.Text):
+						case Device.TransmissionType.Text:
 							Profile.debug("Sending TEXT: "+msg);
 							bytes = Encoding.ASCII.GetBytes(msg);
 							networkStream.Write(bytes, 0, bytes.Length);
 							break;
-						case (Device.TransmissionType.Hex):
+						case Device.TransmissionType.Hex:
 							Profile.debug("Sending HEX: "+msg);
 							// HexToByte is defined outside this class; Hex mode sends the decoded
 							// bytes, not the text.
@@ -158,7 +157,7 @@ namespace WelveLio
 					// Errors here and in the connect below are logged, not thrown, so callers
 					// check isConnected. An address is taken as it is, with no lookup.
 					host = new IPHostEntry { AddressList = Dns.GetHostAddresses(ip) };
-					if (host.AddressList.GetLength (0) > 0) {
+					if (host.AddressList.Length > 0) {
 						if (networkStream != null) {
 							networkStream.Flush ();
 							networkStream.Close ();
@@ -203,12 +202,12 @@ namespace WelveLio
 											// arrive in several chunks.
 											int numBytesRead = networkStream.Read(bytes, 0, bytes.Length);
 											switch (this.transType) {
-												case (Device.TransmissionType.Text):
+												case Device.TransmissionType.Text:
 													string buffer = Encoding.ASCII.GetString(bytes, 0, numBytesRead);
 													Profile.debug("TcpDevice#WaitForData: received "+buffer);
 													collectionBehavior.process(buffer);
 													break;
-												case (Device.TransmissionType.Hex):
+												case Device.TransmissionType.Hex:
 													// Only the bytes actually read are converted, so
 													// stale buffer contents are not passed on.
 													byte[] received = new byte[numBytesRead];
